@@ -1,0 +1,13 @@
+internal class Program {
+    private static void Main(string[] args) {
+        var builder = Microsoft.AspNetCore.Builder.WebApplication.CreateBuilder(args);
+        builder.Services.AddRazorPages();
+        builder.Services.AddSession();
+        var app = builder.Build();
+        app.UseStaticFiles();
+        app.UseRouting();
+        app.UseSession();
+        app.MapRazorPages();
+        app.Run();
+    }
+}
