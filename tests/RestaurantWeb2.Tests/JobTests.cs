@@ -73,10 +73,14 @@ public class JobTests {
     [Fact] public async Task Delete_OnlyAdminRemovesRow() {
         var waiter = await LogIn("waiter");
         await Save(waiter, "Блюда", 0, "Плов", "горячее", "350");
-        var page = await Get(waiter, "/Data?table=Блюда&action=delete&id=1");
-        Assert.Contains("<td>Плов</td>", page);
-        Assert.DoesNotContain("action=delete", page);
-        page = await Get(await LogIn("admin"), "/Data?table=Блюда&action=delete&id=1");
+        Assert.DoesNotContain("Удалить", await Get(waiter, "/Data?table=Блюда"));
+        const string del = "/Data?table=Блюда&action=add&id=1&handler=Delete"; // action=add: the page the token comes from has a form
+        var r = await Post(waiter, del, new());
+        Assert.Contains("<td>Плов</td>", WebUtility.HtmlDecode(await r.Content.ReadAsStringAsync()));
+        var admin = await LogIn("admin");
+        Assert.Contains("<td>Плов</td>", await Get(admin, "/Data?table=Блюда&action=delete&id=1"));
+        r = await Post(admin, del, new());
+        var page = WebUtility.HtmlDecode(await r.Content.ReadAsStringAsync());
         Assert.Contains("Удалено.", page);
         Assert.DoesNotContain("<td>Плов</td>", page);
     }

@@ -23,11 +23,12 @@ public class DataModel : PageModel {
         Table = Tbls.ContainsKey(table??"") ? table! : "Персонал";
         Search = search ?? "";
         Cols = Tbls[Table].ToList();
-        if (action=="delete" && id!=null && Role=="admin") Del(id.Value);
+        if (action=="delete" && id!=null && Role=="admin" && HttpMethods.IsPost(Request.Method)) Del(id.Value);
         if (action=="edit" && id!=null) LoadEdit(id.Value);
         if (action=="add") ShowForm = true;
         Load(); return Page();
     }
+    public IActionResult OnPostDelete(string table,int? id) => OnGet(table,"delete","",id);
     public IActionResult OnPost(string table,int editId,IFormCollection form){
         Role = HttpContext.Session.GetString("role") ?? "";
         if (Role=="") return RedirectToPage("/Index");
@@ -86,6 +87,6 @@ public class DataModel : PageModel {
             var c=new NpgsqlCommand($"SELECT {sel} FROM \"{Table}\" WHERE \"{Cols[0]}\"=@id",cn);
             c.Parameters.AddWithValue("id",id);
             using var r=c.ExecuteReader(); if(r.Read()) for(int i=1;i<r.FieldCount;i++) Vals.Add(r[i]?.ToString()??"");
-        } catch {}
+        } catch(Exception ex){ Msg="Ошибка: "+ex.Message; IsErr=true; ShowForm=false; }
     }
 }
