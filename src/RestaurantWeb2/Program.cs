@@ -1,6 +1,6 @@
 internal class Program {
     private static void Main(string[] args) {
-        var builder = Microsoft.AspNetCore.Builder.WebApplication.CreateBuilder(args);
+        var builder = WebApplication.CreateBuilder(args);
         builder.Services.AddRazorPages();
         builder.Services.AddSession();
         var app = builder.Build();
